@@ -9,7 +9,6 @@ using System.Xml;
 
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
-using TELTATRO.CaptureCompilerKit;
 using TELTATRO.MoviePlayerKit;
 using Xunit;
 
