@@ -54,6 +54,7 @@ namespace TELTATRO.CaptureCompilerKit
 
 		public override UrlList ComputeFilesToGenerate()
 		{
+			string targetName = TargetName;
 			if ( Profile == null )
 			{
 				mBitmapExtension = ImageExtension;
@@ -63,33 +64,33 @@ namespace TELTATRO.CaptureCompilerKit
 				// A profile's export format overrides ImageExtension.
 				mBitmapExtension = Profile.ExportFormat;
 			}
-			// Any other format keeps its name as part of the target name and falls back to png,
-			// e.g. "tif" gives "Shot.tif.png" and "Shot.tif.htm".
+			// Any other format keeps its name as part of the file names and falls back to png,
+			// e.g. "tif" gives "Shot.tif.png" and "Shot.tif.htm"; TargetName itself is unchanged.
 			if (	mBitmapExtension != "png" &&
 					mBitmapExtension != "jpg" &&
 					mBitmapExtension != "gif" &&
 					mBitmapExtension != "bmp")
 			{
-				TargetName = TargetName + "." + mBitmapExtension;
+				targetName = TargetName + "." + mBitmapExtension;
 				mBitmapExtension = "png";
 			}
 
-			mBitmapFile = TargetFolder.AddFile( TargetName, mBitmapExtension );
-			mHtmlFile = TargetFolder.AddFile( TargetName, "htm" );
+			mBitmapFile = TargetFolder.AddFile( targetName, mBitmapExtension );
+			mHtmlFile = TargetFolder.AddFile( targetName, "htm" );
 
 			UrlList files = new UrlList();
 			files.Add( mBitmapFile.ToUrl() );
 			files.Add( mHtmlFile.ToUrl() );
 
 			// Each shape with nested shapes gets its own picture and page in
-			// "<TargetName>_Embedded", named by the shape; shapes acquiring the same name map to
+			// "<target name>_Embedded", named by the shape; shapes acquiring the same name map to
 			// the same files.
 			foreach ( Shape shape in Layers.AllNormalShapes )
 			{
 				if ( shape.EmbeddedShapes != null )
 				{
 					string embeddedFileBaseName = shape.AquireName();
-					IUrl folder = TargetFolder.AddFolder( TargetName + "_Embedded" );
+					IUrl folder = TargetFolder.AddFolder( targetName + "_Embedded" );
 
 					IUrl embeddedBitmapFile = folder.AddFile( embeddedFileBaseName, mBitmapExtension );
 					IUrl embeddedHtmlFile = folder.AddFile( embeddedFileBaseName, "htm" );

@@ -120,14 +120,14 @@ namespace TELTATRO.CaptureCompilerKit.Tests
 		}
 
 		[Fact]
-		public void ComputeFilesToGenerateFallsBackToPngAndTakesProfileFormat()
+		public void ComputeFilesToGenerateFallsBackToPngOnEveryCallAndTakesProfileFormat()
 		{
 			HtmlCaptureCompiler compiler = MakeCompiler();
 			compiler.Layers = new LayerCollection();
 			compiler.TargetName = "Shot";
 			compiler.ImageExtension = "tif";
 			Assert.Equal( new[] { "Shot.tif.png", "Shot.tif.htm" }, compiler.ComputeFilesToGenerate().Select( file => file.Name ) );
-			compiler.TargetName = "Shot";
+			Assert.Equal( new[] { "Shot.tif.png", "Shot.tif.htm" }, compiler.ComputeFilesToGenerate().Select( file => file.Name ) );
 			compiler.Profile = new ProfileFile();
 			compiler.Profile.ExportFormat = "jpg";
 			Assert.Equal( new[] { "Shot.jpg", "Shot.htm" }, compiler.ComputeFilesToGenerate().Select( file => file.Name ) );
