@@ -234,8 +234,7 @@ namespace TELTATRO.CaptureCompilerKit
 
 							sb.AppendFormat( "{0},{1}", (int) point.X, (int) point.Y );
 						}
-						string coords = sb.ToString();
-						area.SetAttribute( "coords", coords );
+						area.SetAttribute( "coords", sb.ToString() );
 					};
 
 					((MadCapDrawRenderer) renderer).DrawLayers( context );
